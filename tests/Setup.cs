@@ -17,7 +17,7 @@ namespace TCF_S.Tests
         {
             string folder = Path.Combine(Path.GetTempPath(), "tcfs-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(folder, "config"));
-            Environment.SetEnvironmentVariable("HOME", folder);
+            Environment.SetEnvironmentVariable("HOME", Directory.CreateDirectory(folder).FullName);
         }
     }
 }
