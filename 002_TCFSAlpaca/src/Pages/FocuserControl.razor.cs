@@ -318,7 +318,7 @@ namespace TCF_S.Alpaca.Pages
             }
             catch (Exception ex)
             {
-                toastService.ShowError("Error connecting. Message is: " + ex.Message, "");
+                toastService.ShowError("Error connecting. Message is: " + ex.Message);
             }
         }
 
@@ -330,7 +330,7 @@ namespace TCF_S.Alpaca.Pages
             }
             catch (Exception ex)
             {
-                toastService.ShowError("Error connecting. Message is: " + ex.Message, "");
+                toastService.ShowError("Error connecting. Message is: " + ex.Message);
             }
         }
 
@@ -351,7 +351,7 @@ namespace TCF_S.Alpaca.Pages
             }
             catch (Exception ex)
             {
-                toastService.ShowError("Error moving. Message is: " + ex.Message, "");
+                toastService.ShowError("Error moving. Message is: " + ex.Message);
             }
         }
 
@@ -370,7 +370,7 @@ namespace TCF_S.Alpaca.Pages
             }
             catch (Exception ex)
             {
-                toastService.ShowError("Error moving. Message is: " + ex.Message, "");
+                toastService.ShowError("Error moving. Message is: " + ex.Message);
             }
         }
 
@@ -389,7 +389,7 @@ namespace TCF_S.Alpaca.Pages
             }
             catch (Exception ex)
             {
-                toastService.ShowError("Error moving. Message is: " + ex.Message, "");
+                toastService.ShowError("Error moving. Message is: " + ex.Message);
             }
         }
 
@@ -404,7 +404,7 @@ namespace TCF_S.Alpaca.Pages
             }
             catch (Exception ex)
             {
-                toastService.ShowError("Error halting. Message is: " + ex.Message, "");
+                toastService.ShowError("Error halting. Message is: " + ex.Message);
             }
         }
 
@@ -419,7 +419,7 @@ namespace TCF_S.Alpaca.Pages
             }
             catch (Exception ex)
             {
-                toastService.ShowError("Error moving. Message is: " + ex.Message, "");
+                toastService.ShowError("Error moving. Message is: " + ex.Message);
             }
         }
 
@@ -481,12 +481,9 @@ namespace TCF_S.Alpaca.Pages
                 this.DisplayError(ex.Message);
             }
         }
-        /// <summary>
-        /// Error toasts share an empty title, so the message text alone describes the failure.
-        /// </summary>
         public void DisplayError(string error)
         {
-            toastService.ShowError(error, "");
+            toastService.ShowError(error);
         }
     }
 }

@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.Extensions.Configuration;
 using System;
-using TCF_S.Alpaca.Web.Interface;
 
 namespace TCF_S.Alpaca.Pages
 {

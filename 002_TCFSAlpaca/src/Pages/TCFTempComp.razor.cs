@@ -299,11 +299,8 @@ namespace TCF_S.Alpaca.Pages
         /// </summary>
         public void Cancel() => NavigationManager.NavigateTo($"instancesettings/{FocuserID}", false);
 
-        /// <summary>
-        /// The empty string is the toast title.
-        /// </summary>
-        private void DisplayError(string message) => toastService.ShowError(message, "");
-        private void DisplayWarning(string message) => toastService.ShowWarning(message, "");
-        private void DisplaySuccess(string message) => toastService.ShowSuccess(message, "");
+        private void DisplayError(string message) => toastService.ShowError(message);
+        private void DisplayWarning(string message) => toastService.ShowWarning(message);
+        private void DisplaySuccess(string message) => toastService.ShowSuccess(message);
     }
 }
