@@ -138,7 +138,15 @@ namespace TCF_S.Alpaca.Pages
                 {
                     if (Focuser.IsHomed)
                     {
-                        return Focuser.Position.ToString();
+                        // A disconnect on the thread pool can close the port during a render.
+                        try
+                        {
+                            return Focuser.Position.ToString();
+                        }
+                        catch
+                        {
+                            return "------";
+                        }
                     }
                     else if (Focuser.IsHoming)
                     {
@@ -224,8 +232,15 @@ namespace TCF_S.Alpaca.Pages
         {
             get
             {
-                if (Connected)
-                    return Focuser.MaxStep;
+                // A disconnect on the thread pool can close the port during a render.
+                try
+                {
+                    if (Connected)
+                        return Focuser.MaxStep;
+                }
+                catch
+                {
+                }
                 return 0;
             }
         }

@@ -144,7 +144,15 @@ namespace TCF_S.Alpaca.Pages
             {
                 if (Focuser.Connected)
                 {
-                    return Focuser.TCF_S_Instance.FirmwareVersion.ToString();
+                    // A disconnect on the thread pool can close the port during a render.
+                    try
+                    {
+                        return Focuser.TCF_S_Instance.FirmwareVersion.ToString();
+                    }
+                    catch
+                    {
+                        return "?";
+                    }
                 }
                 else 
                 {
@@ -319,6 +327,7 @@ namespace TCF_S.Alpaca.Pages
                 TCMode = Focuser.TCF_S_Instance.TempCompMode.ToString();
                 TemperatureOffset = Focuser.TCF_S_Instance.TemperatureOffset;
                 DisableProbe = Focuser.TCF_S_Instance.TempProbeDisabled;
+                TCAtStart = Focuser.TCF_S_Instance.TempCompAtStart;
                 // This flag feeds the checkbox's disabled attribute, so it is true when the device
                 // has no backlash compensation and the box is greyed out.
                 BacklashCompensationAvailible = !Focuser.TCF_S_Instance.HasBacklashCompensation;
@@ -366,11 +375,22 @@ namespace TCF_S.Alpaca.Pages
             get
             {
                 List<DeviceTypes> supportedDeviceTypes = new List<DeviceTypes>();
-                if (Focuser.Connected)
+                bool connected = Focuser.Connected;
+                bool deviceIs_i = false;
+                // A disconnect on the thread pool can close the port during a render.
+                try
+                {
+                    deviceIs_i = connected && Focuser.TCF_S_Instance.DeviceIs_i();
+                }
+                catch
+                {
+                    connected = false;
+                }
+                if (connected)
                 {
                     // When connected, the list shows only the two types that match the device's
                     // "_i" family. When disconnected, it offers all four.
-                    if (Focuser.TCF_S_Instance.DeviceIs_i())
+                    if (deviceIs_i)
                     {
                         supportedDeviceTypes.Add(Jalrobex.TCF_Classic.DeviceTypes.TCF_S_i);
                         supportedDeviceTypes.Add(Jalrobex.TCF_Classic.DeviceTypes.TCF_Si_i);
