@@ -5,40 +5,36 @@ using System.Collections.Generic;
 namespace ASCOM.Alpaca.Responses
 {
     /// <summary>
-    /// What every Alpaca response carries.
+    /// What every Alpaca response carries, with its Value.
     /// </summary>
-    public abstract class Response
+    public abstract class Response<T>
     {
-        protected Response(uint clientTransactionID, uint serverTransactionID)
+        protected Response(uint clientTransactionID, uint serverTransactionID, T value)
         {
             ClientTransactionID = clientTransactionID;
             ServerTransactionID = serverTransactionID;
+            Value = value;
         }
 
+        public T Value { get; set; }
         public uint ClientTransactionID { get; set; }
         public uint ServerTransactionID { get; set; }
         public int ErrorNumber { get; set; }
         public string ErrorMessage { get; set; } = "";
     }
 
-    public class IntListResponse : Response
+    public class IntListResponse : Response<IList<int>>
     {
-        public IntListResponse(uint clientTransactionID, uint serverTransactionID, IList<int> value) : base(clientTransactionID, serverTransactionID)
+        public IntListResponse(uint clientTransactionID, uint serverTransactionID, IList<int> value) : base(clientTransactionID, serverTransactionID, value)
         {
-            Value = value;
         }
-
-        public IList<int> Value { get; set; }
     }
 
-    public class AlpacaDescriptionResponse : Response
+    public class AlpacaDescriptionResponse : Response<AlpacaDeviceDescription>
     {
-        public AlpacaDescriptionResponse(uint clientTransactionID, uint serverTransactionID, AlpacaDeviceDescription value) : base(clientTransactionID, serverTransactionID)
+        public AlpacaDescriptionResponse(uint clientTransactionID, uint serverTransactionID, AlpacaDeviceDescription value) : base(clientTransactionID, serverTransactionID, value)
         {
-            Value = value;
         }
-
-        public AlpacaDeviceDescription Value { get; set; }
     }
 
     public class AlpacaDeviceDescription
@@ -57,14 +53,11 @@ namespace ASCOM.Alpaca.Responses
         public string Location { get; set; }
     }
 
-    public class AlpacaConfiguredDevicesResponse : Response
+    public class AlpacaConfiguredDevicesResponse : Response<List<AlpacaConfiguredDevice>>
     {
-        public AlpacaConfiguredDevicesResponse(uint clientTransactionID, uint serverTransactionID, List<AlpacaConfiguredDevice> value) : base(clientTransactionID, serverTransactionID)
+        public AlpacaConfiguredDevicesResponse(uint clientTransactionID, uint serverTransactionID, List<AlpacaConfiguredDevice> value) : base(clientTransactionID, serverTransactionID, value)
         {
-            Value = value;
         }
-
-        public List<AlpacaConfiguredDevice> Value { get; set; }
     }
 
     public class AlpacaConfiguredDevice

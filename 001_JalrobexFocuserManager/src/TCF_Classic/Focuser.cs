@@ -42,11 +42,13 @@ namespace Jalrobex.TCF_Classic
         {
             get
             {
-                if (!Profile.ContainsKey("InstanceUUID"))
+                string uuid = Profile.GetValue("InstanceUUID");
+                if (uuid == "")
                 {
-                    Profile.WriteValue("InstanceUUID", Guid.NewGuid().ToString());
+                    uuid = Guid.NewGuid().ToString();
+                    Profile.WriteValue("InstanceUUID", uuid);
                 }
-                return Profile.GetValue("InstanceUUID");
+                return uuid;
             }
         }
 
