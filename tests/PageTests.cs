@@ -165,14 +165,18 @@ namespace TCF_S.Tests
             await Raise(() => page.FindAll("input")[4].ChangeAsync(-40000));
             await Raise(() => Button(page, "Save").ClickAsync(new MouseEventArgs()));
             Toasted("Intercept must be between -32766 and 32766");
+            await Raise(() => page.FindAll("input")[4].ChangeAsync(-300));
+            await Raise(() => page.FindAll("input")[2].ChangeAsync(0));
+            await Raise(() => Button(page, "Save").ClickAsync(new MouseEventArgs()));
+            Toasted("Delay must be between 1 and 999");
             Assert.Equal((86, 0), (focuser.TCF_S_Instance.TempCoefficientA, focuser.TCF_S_Instance.InterceptB));
 
-            await Raise(() => page.FindAll("input")[4].ChangeAsync(-300));
+            await Raise(() => page.FindAll("input")[2].ChangeAsync(5));
             await Raise(() => page.Find("select").ChangeAsync("B"));
             await Raise(() => Button(page, "Save").ClickAsync(new MouseEventArgs()));
             Toasted("Temperature Compensation data saved");
             JalrobexFocuser tcfs = focuser.TCF_S_Instance;
-            Assert.Equal((120, -300, 'B'), (tcfs.TempCoefficientA, tcfs.InterceptB, tcfs.TempCompMode));
+            Assert.Equal((120, -300, 5, 'B'), (tcfs.TempCoefficientA, tcfs.InterceptB, tcfs.AutoADelay, tcfs.TempCompMode));
 
             await Raise(() => Button(page, "Cancel").ClickAsync(new MouseEventArgs()));
             Assert.EndsWith("/instancesettings/0", Uri);

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 
 namespace TCF_S.Alpaca.Controllers
 {
@@ -18,10 +19,10 @@ namespace TCF_S.Alpaca.Controllers
     {
         /// <summary>
         /// Static, so it is shared by every request. Each read returns the current value and then
-        /// advances it, starting from 0.
+        /// advances it, starting from 0, in one atomic step, so two requests never share a value.
         /// </summary>
         static uint transactionID;
-        static uint TransactionID => transactionID++;
+        static uint TransactionID => Interlocked.Increment(ref transactionID) - 1;
 
         [Route("management/apiversions")]
         [AllowAnonymous]

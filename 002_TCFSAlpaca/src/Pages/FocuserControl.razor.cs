@@ -22,7 +22,7 @@ namespace TCF_S.Alpaca.Pages
         /// <summary>
         /// Keys are the setting name with FocuserID appended, e.g. "MoveAmount" for focuser 3 is
         /// "MoveAmount3". The dictionary lives in this component instance, so values reset when the
-        /// page is rebuilt.
+        /// page is rebuilt. Connect writes it from the thread pool, so every access locks it.
         /// </summary>
         private Dictionary<string, int> settings = new Dictionary<string, int>();
 
@@ -42,12 +42,15 @@ namespace TCF_S.Alpaca.Pages
         /// </summary>
         public int GetSetting(string key)
         {
-            if (!settings.ContainsKey(key + FocuserID.ToString()))
+            lock (settings)
             {
-                return 100;
-            }
+                if (!settings.ContainsKey(key + FocuserID.ToString()))
+                {
+                    return 100;
+                }
 
-            return settings[key + FocuserID.ToString()];
+                return settings[key + FocuserID.ToString()];
+            }
         }
 
         /// <summary>
@@ -55,13 +58,16 @@ namespace TCF_S.Alpaca.Pages
         /// </summary>
         public void SetSetting(string key, int value)
         {
-            if (!settings.ContainsKey(key + FocuserID.ToString()))
+            lock (settings)
             {
-                settings.Add(key + FocuserID.ToString(), value);
-            }
-            else
-            {
-                settings[key + FocuserID.ToString()] = value;
+                if (!settings.ContainsKey(key + FocuserID.ToString()))
+                {
+                    settings.Add(key + FocuserID.ToString(), value);
+                }
+                else
+                {
+                    settings[key + FocuserID.ToString()] = value;
+                }
             }
         }
 

@@ -33,28 +33,35 @@ namespace TCF_S.Alpaca.Pages
         /// </summary>
         public string GetSetting(string key)
         {
-            if(!settings.ContainsKey(key))
+            lock (settings)
             {
-                return string.Empty;
-            }
-            else
-            {
-                return settings[key];
+                if(!settings.ContainsKey(key))
+                {
+                    return string.Empty;
+                }
+                else
+                {
+                    return settings[key];
+                }
             }
         }
 
         /// <summary>
-        /// Adds the key when it is new and overwrites it otherwise, so each key is stored once.
+        /// Adds the key when it is new and overwrites it otherwise, so each key is stored once. The
+        /// refresh timer writes from the thread pool, so every access locks the dictionary.
         /// </summary>
         public void SetSetting(string key, string value)
         {
-            if (!settings.ContainsKey(key))
+            lock (settings)
             {
-                settings.Add(key, value);
-            }
-            else
-            {
-                settings[key] = value;
+                if (!settings.ContainsKey(key))
+                {
+                    settings.Add(key, value);
+                }
+                else
+                {
+                    settings[key] = value;
+                }
             }
         }
 

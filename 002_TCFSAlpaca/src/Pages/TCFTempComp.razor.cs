@@ -255,6 +255,11 @@ namespace TCF_S.Alpaca.Pages
                     DisplayWarning("Intercept must be between -32766 and 32766");
                     return;
                 }
+                if (!ValidateDelay(DelayModeA) || !ValidateDelay(DelayModeB))
+                {
+                    DisplayWarning("Delay must be between 1 and 999");
+                    return;
+                }
 
                 if (!ValidateMode(TCMode))
                 {
@@ -292,6 +297,10 @@ namespace TCF_S.Alpaca.Pages
         /// Accepts -32766 to 32766.
         /// </summary>
         private bool ValidateIntercept(int value) => value > -32767 && value < 32767;
+        /// <summary>
+        /// Accepts 1 to 999, the bounds of the delay inputs.
+        /// </summary>
+        private bool ValidateDelay(int value) => value > 0 && value < 1000;
         private bool ValidateMode(string value) => value == "A" || value == "B" || value == "C" || value == "D" || value == "E";
 
         /// <summary>
