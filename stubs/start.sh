@@ -15,6 +15,6 @@ exec unshare -m bash -c '
     dotnet stubs/TcfsDevice/bin/Debug/net10.0/TcfsDevice.dll /dev/ttyUSB0 &
     trap "kill $! 2>/dev/null; wait" EXIT
     while [ ! -e /dev/ttyUSB0 ]; do sleep 0.2; done
-    cd 002_TCFSAlpaca/src
+    cd TCFSAlpaca/src
     dotnet bin/Debug/net10.0/TCFSAlpaca.dll "$@"
 ' start "$@"
