@@ -207,9 +207,9 @@ namespace Jalrobex.FocuserManager
         {
             try
             {
-                // This uses the local extension, which falls back to the first focuser when the ID
-                // is unknown and throws when the dictionary is empty.
-                return Focusers.GetValueOrDefault(AlpacaID);
+                // Falls back to the first focuser when the ID is unknown, and throws when the
+                // dictionary is empty.
+                return Focusers.GetValueOrFirst(AlpacaID);
             }
             catch (Exception ex)
             {
@@ -248,7 +248,7 @@ namespace Jalrobex.FocuserManager
             {
                 // Settings are cleared before the instance is removed from the dictionary and the
                 // saved list.
-                Focusers.GetValueOrDefault(hubID).TCF_S_Instance.ClearSettings();
+                Focusers.GetValueOrFirst(hubID).TCF_S_Instance.ClearSettings();
                 Focusers.Remove(hubID);
                 KeysCache.Remove(hubID);
                 SaveInstances();

@@ -5,9 +5,9 @@ namespace Jalrobex.FocuserManager
     public static class Extensions
     {
         /// <summary>
-        /// Unlike the standard method, an unknown key does not give default(TValue).
+        /// Unlike the standard GetValueOrDefault, an unknown key does not give default(TValue).
         /// </summary>
-        public static TValue GetValueOrDefault<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key)
+        public static TValue GetValueOrFirst<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key)
         {
             if (dictionary.ContainsKey(key))
             {

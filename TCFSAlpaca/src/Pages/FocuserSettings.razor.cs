@@ -249,10 +249,9 @@ namespace TCF_S.Alpaca.Pages
         }
 
         /// <summary>
-        /// Returns null for an unknown id. Members that dereference it will then throw until the
-        /// redirect takes effect.
+        /// An unknown id gives the first focuser until the redirect takes effect.
         /// </summary>
-        private Focuser Focuser { get { return DeviceInstanceManager.Focusers.GetValueOrDefault(FocuserID); } }
+        private Focuser Focuser { get { return DeviceInstanceManager.Focusers.GetValueOrFirst(FocuserID); } }
 
         public bool DuringConnect { get; set; }
 
