@@ -180,7 +180,7 @@ namespace TCF_S.Alpaca.Pages
         {
             timer.Elapsed += OnPageRefresh;
             timer.AutoReset = true;
-            timer.Enabled = true; ;
+            timer.Enabled = true;
             base.OnInitialized();
         }
 
@@ -191,7 +191,7 @@ namespace TCF_S.Alpaca.Pages
             if(!DeviceInstanceManager.Focusers.ContainsKey(FocuserID))
             {
                 DisplayError("Unknown Focuser Requested, redirecting to default");
-                NavigationManager.NavigateTo("/instancesettings/" + 0.ToString(), forceLoad: false);
+                NavigationManager.NavigateTo("/instancesettings/0", forceLoad: false);
             }
             if (firstRender)
             {
@@ -336,10 +336,10 @@ namespace TCF_S.Alpaca.Pages
                 TCAtStart = Focuser.TCF_S_Instance.TempCompAtStart;
                 // This flag feeds the checkbox's disabled attribute, so it is true when the device
                 // has no backlash compensation and the box is greyed out.
-                BacklashCompensationAvailible = !Focuser.TCF_S_Instance.HasBacklashCompensation;
+                BacklashCompensationUnavailable = !Focuser.TCF_S_Instance.HasBacklashCompensation;
                 // Likewise bound to disabled: true when brightness cannot be adjusted, which locks
                 // the LED select.
-                LEDAvailible = !Focuser.TCF_S_Instance.CanAdjustBrightness;
+                LEDUnavailable = !Focuser.TCF_S_Instance.CanAdjustBrightness;
                 LEDLevel = Focuser.TCF_S_Instance.DisplayBrightness;
                 DeviceType = Focuser.TCF_S_Instance.DeviceType;
             }
@@ -363,13 +363,13 @@ namespace TCF_S.Alpaca.Pages
 
         public bool TCAtStart { get; set; }
 
-        public bool LEDAvailible { get; set; }
+        public bool LEDUnavailable { get; set; }
 
-        public bool BacklashCompensationAvailible { get; set; }
+        public bool BacklashCompensationUnavailable { get; set; }
 
         public bool ResetEnabled { get; set; }
 
-        public bool AllowReset
+        public bool DisableReset
         {
             // The Reset button's disabled attribute reads this, so the button only becomes
             // clickable after the reset checkbox is ticked.
