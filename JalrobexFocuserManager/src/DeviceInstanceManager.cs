@@ -17,7 +17,7 @@ namespace Jalrobex.FocuserManager
 
         private static List<int> KeysCache;
 
-        private static string InstancePath = Path.Combine(Settings.ApplicationDataPath, "Settings", ProductFolder, "InstanceData.xml");
+        private static string InstancePath = Path.Combine(Settings.ApplicationDataPath, "Settings", ProductFolder, instanceDataFileName);
 
         /// <summary>
         /// ASCOM device profile that holds the instance data
@@ -37,18 +37,18 @@ namespace Jalrobex.FocuserManager
             }
         }
 
-        public static void CheckConnection(int hubID)
+        public static void CheckConnection(int AlpacaID)
         {
-            TestSerial(hubID);
+            TestSerial(AlpacaID);
         }
 
-        private static void TestSerial(int hubID)
+        private static void TestSerial(int AlpacaID)
         {
 
 
             try
             {
-                Focusers[hubID].Connected = true;
+                Focusers[AlpacaID].Connected = true;
 
 
             }
@@ -57,7 +57,7 @@ namespace Jalrobex.FocuserManager
                 // If opening the TCF-S connection fails, the port is probed at the FocusLynx speed
                 // so the user gets a clearer message; when the probe finds nothing, the original
                 // exception is rethrown unchanged.
-                if (TestFocusLynx(Focusers[hubID].TCF_S_Instance.SavedSerialPortName))
+                if (TestFocusLynx(Focusers[AlpacaID].TCF_S_Instance.SavedSerialPortName))
                 {
                     throw new Exception("Detected a FocusLynx focuser instead of a TCF-S Classic. Please download and use the FocusLynx driver.");
                 }
@@ -241,16 +241,16 @@ namespace Jalrobex.FocuserManager
         /// <summary>
         /// Allow removal of instances
         /// </summary>
-        /// <param name="hubID"></param>
-        public static void RemoveInstance(int hubID)
+        /// <param name="AlpacaID"></param>
+        public static void RemoveInstance(int AlpacaID)
         {
-            if (Focusers.ContainsKey(hubID))
+            if (Focusers.ContainsKey(AlpacaID))
             {
                 // Settings are cleared before the instance is removed from the dictionary and the
                 // saved list.
-                Focusers.GetValueOrFirst(hubID).TCF_S_Instance.ClearSettings();
-                Focusers.Remove(hubID);
-                KeysCache.Remove(hubID);
+                Focusers.GetValueOrFirst(AlpacaID).TCF_S_Instance.ClearSettings();
+                Focusers.Remove(AlpacaID);
+                KeysCache.Remove(AlpacaID);
                 SaveInstances();
             }
         }
@@ -279,7 +279,7 @@ namespace Jalrobex.FocuserManager
             // set.
             if (Focusers.ContainsKey(availableID))
             {
-                throw new FormatException($"Creating new instance failed. Instance already exists.");
+                throw new FormatException("Creating new instance failed. Instance already exists.");
             }
             Focusers.Add(availableID, focuser);
 
@@ -304,7 +304,7 @@ namespace Jalrobex.FocuserManager
                 // errors are logged, not thrown.
                 List<int> Keys = new List<int>();
                 Keys.Add(0);
-                // retrieve the device list from the hub's profile store
+                // retrieve the device list from the instance profile store
                 try
                 {
                     if (InstanceProfile.ContainsKey("DeviceKeys"))
@@ -334,7 +334,7 @@ namespace Jalrobex.FocuserManager
             }
             set
             {
-                // write the device list to the hub's profile store
+                // write the device list to the instance profile store
                 XmlDocument doc = new XmlDocument();
 
                 XmlSerializer ser = new XmlSerializer(value.GetType());
