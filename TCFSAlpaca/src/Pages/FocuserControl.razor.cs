@@ -362,12 +362,12 @@ namespace TCF_S.Alpaca.Pages
                 if (Connected)
                 {
                     // Clamped into 0..MaxStep, e.g. 12000 with MaxStep 10000 moves to 10000.
-                    int ts = MoveAmount;
-                    if (ts < 0)
-                        ts = 0;
-                    if (ts > Focuser.MaxStep)
-                        ts = Focuser.MaxStep;
-                    Focuser.Move(ts);
+                    int target = MoveAmount;
+                    if (target < 0)
+                        target = 0;
+                    if (target > Focuser.MaxStep)
+                        target = Focuser.MaxStep;
+                    Focuser.Move(target);
                 }
             }
             catch (Exception ex)
@@ -499,7 +499,7 @@ namespace TCF_S.Alpaca.Pages
             }
             catch (Exception ex)
             {
-                this.DisplayError(ex.Message);
+                DisplayError(ex.Message);
             }
         }
         public void DisplayError(string error)
